@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using SAS.Shared.AddIns;
 using SAS.Tasks.Toolkit;
-using SAS.Tasks.Toolkit.Controls;
-using SAS.Tasks.Toolkit.Data;
 using log4net;
 using log4net.Appender;
 using log4net.Layout;

@@ -13,7 +13,6 @@ using System.Xml.Serialization;
 using log4net;
 using SAS.Shared.AddIns;
 using SAS.Tasks.Toolkit;
-using SAS.Tasks.Toolkit.Helpers;
 
 
 namespace ExtendedAttributesCSharp
