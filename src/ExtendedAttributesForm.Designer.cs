@@ -44,6 +44,9 @@ namespace ExtendedAttributesCSharp
             this.txtXmlAgency = new System.Windows.Forms.TextBox();
             this.lblXmlVersion = new System.Windows.Forms.Label();
             this.txtXmlVersion = new System.Windows.Forms.TextBox();
+            this.btnLoadStatistics = new System.Windows.Forms.Button();
+            this.btnDDI32 = new System.Windows.Forms.Button();
+            this.btnCodebook = new System.Windows.Forms.Button();
             this.btnOK = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
@@ -193,6 +196,36 @@ namespace ExtendedAttributesCSharp
             this.txtXmlVersion.TabIndex = 15;
             this.txtXmlVersion.TextChanged += new System.EventHandler(this.txtXmlVersion_TextChanged);
             // 
+            // btnLoadStatistics
+            // 
+            this.btnLoadStatistics.Location = new System.Drawing.Point(12, 430);
+            this.btnLoadStatistics.Name = "btnLoadStatistics";
+            this.btnLoadStatistics.Size = new System.Drawing.Size(110, 23);
+            this.btnLoadStatistics.TabIndex = 16;
+            this.btnLoadStatistics.Text = "Load statistics";
+            this.btnLoadStatistics.UseVisualStyleBackColor = true;
+            this.btnLoadStatistics.Click += new System.EventHandler(this.btnLoadStatistics_Click);
+            // 
+            // btnDDI32
+            // 
+            this.btnDDI32.Location = new System.Drawing.Point(128, 430);
+            this.btnDDI32.Name = "btnDDI32";
+            this.btnDDI32.Size = new System.Drawing.Size(120, 23);
+            this.btnDDI32.TabIndex = 17;
+            this.btnDDI32.Text = "Export DDI 3.2...";
+            this.btnDDI32.UseVisualStyleBackColor = true;
+            this.btnDDI32.Click += new System.EventHandler(this.btnDDI32_Click);
+            // 
+            // btnCodebook
+            // 
+            this.btnCodebook.Location = new System.Drawing.Point(254, 430);
+            this.btnCodebook.Name = "btnCodebook";
+            this.btnCodebook.Size = new System.Drawing.Size(120, 23);
+            this.btnCodebook.TabIndex = 18;
+            this.btnCodebook.Text = "Export codebook...";
+            this.btnCodebook.UseVisualStyleBackColor = true;
+            this.btnCodebook.Click += new System.EventHandler(this.btnCodebook_Click);
+            // 
             // btnOK
             // 
             this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
@@ -236,6 +269,9 @@ namespace ExtendedAttributesCSharp
             this.Controls.Add(this.txtXmlAgency);
             this.Controls.Add(this.lblXmlVersion);
             this.Controls.Add(this.txtXmlVersion);
+            this.Controls.Add(this.btnLoadStatistics);
+            this.Controls.Add(this.btnDDI32);
+            this.Controls.Add(this.btnCodebook);
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
@@ -268,6 +304,9 @@ namespace ExtendedAttributesCSharp
         private System.Windows.Forms.TextBox txtXmlAgency;
         private System.Windows.Forms.Label lblXmlVersion;
         private System.Windows.Forms.TextBox txtXmlVersion;
+        private System.Windows.Forms.Button btnLoadStatistics;
+        private System.Windows.Forms.Button btnDDI32;
+        private System.Windows.Forms.Button btnCodebook;
         private System.Windows.Forms.Button btnOK;
         private System.Windows.Forms.Button btnCancel;
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.OleDb;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using SAS.Tasks.Toolkit;
@@ -211,6 +212,134 @@ namespace ExtendedAttributesCSharp
         private void txtXmlVersion_TextChanged(object sender, EventArgs e)
         {
             Settings.XmlVersion = txtXmlVersion.Text;
+        }
+    
+        private void btnDDI32_Click(object sender, EventArgs e)
+        {
+            ReadSASVersionLong();
+            Settings.GetDDI32(Model.Consumer, logger);
+        }
+
+        private void btnCodebook_Click(object sender, EventArgs e)
+        {
+            Settings.GetXHTMLCodeBook(Model.Consumer, logger);
+        }
+
+        /// <summary>
+        /// Reads the server's SAS version from its automatic macro variable SYSVLONG.
+        /// </summary>
+        private void ReadSASVersionLong()
+        {
+            SasServer assignedSasServer = new SasServer(Model.Consumer.AssignedServer);
+            using (OleDbConnection connection = assignedSasServer.GetOleDbConnection())
+            {
+                try
+                {
+                    connection.Open();
+                    string strQuery = string.Format(@"select value from sashelp.vmacro where name = ?");
+                    logger.InfoFormat("   SASVersionQuery: {0} ", strQuery);
+                    OleDbCommand command = new OleDbCommand(strQuery, connection);
+                    command.Parameters.AddWithValue("name", "SYSVLONG");
+                    using (OleDbDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            Settings.SASVersionLong = string.Format("{0}", reader[0]).Trim();
+                        }
+                    }
+                    connection.Close();
+                }
+                catch (Exception ex)
+                {
+                    logger.InfoFormat("/*  =>caught Error trying to read SYSVLONG from sashelp.vmacro: {0} */ \n", ex.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fills hashVarStats from the active dataset: summary statistics, keyed by their DDI 3.2
+        /// TypeOfSummaryStatistic names, for a continuous variable and the frequency of each value
+        /// for a categorical one, each under PackVarAttrKey(variable, key).
+        /// </summary>
+        private void btnLoadStatistics_Click(object sender, EventArgs e)
+        {
+            string dataset = string.Format("{0}.{1}", Model.Consumer.ActiveData.Library, Model.Consumer.ActiveData.Member);
+            SasServer assignedSasServer = new SasServer(Model.Consumer.AssignedServer);
+            using (OleDbConnection connection = assignedSasServer.GetOleDbConnection())
+            {
+                try
+                {
+                    connection.Open();
+                    List<string> continuous = new List<string>();
+                    List<string> categorical = new List<string>();
+                    string strQuery = string.Format(@"select name, type, represents, uFmtName, hasRange, UnformattedValues from work._columnMetadata order by varnum");
+                    logger.InfoFormat("   StatisticsColumnsQuery: {0} ", strQuery);
+                    OleDbCommand command = new OleDbCommand(strQuery, connection);
+                    using (OleDbDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            string VariableName = string.Format("{0}", reader[0]);
+                            string VariableType = string.Format("{0}", reader[1]);
+                            string VariableRepresents = string.Format("{0}", reader[2]);
+                            string VariableUFmtName = string.Format("{0}", reader[3]);
+                            string VariableHasRange = string.Format("{0}", reader[4]);
+                            string VariableUnformattedValues = string.Format("{0}", reader[5]);
+                            // the classes of the codebook and GetDDI32: continuous, or numeric or
+                            // character categorical; dates and times get no statistics
+                            bool Labeled = (VariableUFmtName != "") && (VariableHasRange != "1") && (VariableUnformattedValues != "1");
+                            if ((VariableType == "num") && (VariableRepresents != "Date") && (VariableRepresents != "Time") &&
+                                (VariableRepresents != "DateTime") && !Labeled)
+                            {
+                                continuous.Add(VariableName);
+                            }
+                            else if (((VariableType == "num") || (VariableType == "char")) && Labeled)
+                            {
+                                categorical.Add(VariableName);
+                            }
+                        }
+                    }
+                    Settings.hashVarStats.Clear();
+                    string[] summaryStatistics = { "ValidCases", "InvalidCases", "Minimum", "Maximum", "Mean" };
+                    foreach (string VariableName in continuous)
+                    {
+                        strQuery = string.Format(@"select count({0}), count(*) - count({0}), min({0}), max({0}), avg({0}) from {1}", VariableName, dataset);
+                        logger.InfoFormat("   SummaryStatisticsQuery: {0} ", strQuery);
+                        command = new OleDbCommand(strQuery, connection);
+                        using (OleDbDataReader reader = command.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                for (int i = 0; i < summaryStatistics.Length; i++)
+                                {
+                                    Settings.hashVarStats[Settings.PackVarAttrKey(VariableName, summaryStatistics[i])] =
+                                        string.Format(CultureInfo.InvariantCulture, "{0}", reader[i]);
+                                }
+                            }
+                        }
+                    }
+                    foreach (string VariableName in categorical)
+                    {
+                        strQuery = string.Format(@"select {0}, count(*) from {1} group by {0}", VariableName, dataset);
+                        logger.InfoFormat("   FrequenciesQuery: {0} ", strQuery);
+                        command = new OleDbCommand(strQuery, connection);
+                        using (OleDbDataReader reader = command.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                Settings.hashVarStats[Settings.PackVarAttrKey(VariableName, string.Format(CultureInfo.InvariantCulture, "{0}", reader[0]))] =
+                                    string.Format(CultureInfo.InvariantCulture, "{0}", reader[1]);
+                            }
+                        }
+                    }
+                    connection.Close();
+                    Settings.StatisticsLoaded = true;
+                }
+                catch (Exception ex)
+                {
+                    logger.InfoFormat("/*  =>caught Error trying to load the statistics of {0}: {1} */ \n", dataset, ex.Message);
+                }
+            }
         }
     }
 }

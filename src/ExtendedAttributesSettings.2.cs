@@ -84,6 +84,10 @@ namespace ExtendedAttributesCSharp
             // ManagedMissingValuesRepresentation.
             string managedMissingValuesRepresentationID = Guid.NewGuid().ToString() + "_SAS";
             string variableSchemeID = Guid.NewGuid().ToString();
+            // Categories and embargoes get new IDs in each document, so the IDs of an earlier
+            // export are dropped.
+            hashCategoryIDs.Clear();
+            hashEmbargoIDs.Clear();
             var serverInfo = new SasServer(consumer.AssignedServer);
             #endregion
 
@@ -418,8 +422,7 @@ namespace ExtendedAttributesCSharp
             // Each Embargo attribute, on the dataset or on any variable, becomes its own Embargo
             // in the StudyUnit. Its ID is kept in hashEmbargoIDs under the variable name so the
             // later column loop can point the Variable at it. This loop must therefore run before
-            // the column loop. If the same name is added twice, the catch logs it and the first ID
-            // is kept, but a second Embargo element with the new ID is still added.
+            // the column loop.
             foreach (DictionaryEntry de in hashVarAttrs)
             {
                 string tVar; string tVarAttr;

@@ -63,6 +63,27 @@ namespace ExtendedAttributes.Tests
             OnNextForm(f => f.Close(), caller);
         }
 
+        /// <summary>Shows the task's dialog, runs action in it and presses OK.</summary>
+        public static ExtendedAttributesForm InDialog(ExtendedAttributesCSharp.ExtendedAttributes task, Action<ExtendedAttributesForm> action)
+        {
+            ExtendedAttributesForm dialog = null;
+            OnNextForm(f =>
+            {
+                dialog = (ExtendedAttributesForm)f;
+                action(dialog);
+                Find<Button>(f, "btnOK").PerformClick();
+            });
+            task.Show(null);
+            return dialog;
+        }
+
+        /// <summary>Presses a button of the dialog that opens a save dialog, and dismisses that.</summary>
+        public static void ClickAndDismiss(Form form, string button)
+        {
+            Dismiss(form);
+            Find<Button>(form, button).PerformClick();
+        }
+
         public static T Find<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();
