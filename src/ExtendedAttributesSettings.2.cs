@@ -232,9 +232,9 @@ namespace ExtendedAttributesCSharp
                     new XElement(aReusable + "ContributorName", new XElement(aReusable + "String", hashVarAttrs[PackVarAttrKey(datasetVariableName, "Contributor")]))
                     ));
             }
-            if (hashVarAttrs.ContainsKey(PackVarAttrKey(datasetVariableName, "Copyright")))
+            if (hashVarAttrs.ContainsKey(PackVarAttrKey(datasetVariableName, "CopyRight")))
             {
-                xCitation.Add(new XElement(aReusable + "Copyright", hashVarAttrs[PackVarAttrKey(datasetVariableName, "Copyright")]));
+                xCitation.Add(new XElement(aReusable + "Copyright", hashVarAttrs[PackVarAttrKey(datasetVariableName, "CopyRight")]));
             }
             string tDescription = "";
             if (hashVarAttrs.ContainsKey(PackVarAttrKey(datasetVariableName, "Description")))

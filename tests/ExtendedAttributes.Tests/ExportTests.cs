@@ -57,6 +57,7 @@ namespace ExtendedAttributes.Tests
         {
             var dialog = Harness.InDialog(Harness.NewTask(), f =>
             {
+                FormTests.Set(f, "{DATASET_Attribute}", "CopyRight", "(c) 2022 Example");
                 Harness.Find<Button>(f, "btnLoadStatistics").PerformClick();
                 Harness.ClickAndDismiss(f, "btnDDI32");
             });
@@ -80,6 +81,7 @@ namespace ExtendedAttributes.Tests
             Assert.Equal(4, ddi.Descendants(pi + "StatisticalSummary").Single().Elements(pi + "VariableStatisticsReference").Count());
             Assert.Contains(ddi.Descendants(pi + "VariableCategory"),
                 c => c.Descendants(r + "Value").Single().Value == "F" && c.Descendants(pi + "Statistic").Single().Value == "5");
+            Assert.Equal("(c) 2022 Example", ddi.Descendants(r + "Citation").Single().Element(r + "Copyright").Value);
             Assert.Contains("9.04.01M7P080520", ddi.Descendants(r + "SoftwareVersion").Select(v => v.Value));
         }
 
