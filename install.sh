@@ -10,5 +10,5 @@ if [ -n "$missing" ]; then
   sudo=""
   [ "$(id -u)" = 0 ] || sudo=sudo
   $sudo apt-get update
-  DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y $missing
+  $sudo env DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
