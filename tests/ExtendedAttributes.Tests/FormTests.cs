@@ -54,12 +54,7 @@ namespace ExtendedAttributes.Tests
         public void DialogShowsARestoredState()
         {
             var task = Harness.NewTask();
-            Harness.OnNextForm(f =>
-            {
-                Set(f, "SEX", "Concept", "Sex at birth");
-                Harness.Find<Button>(f, "btnOK").PerformClick();
-            });
-            task.Show(null);
+            Harness.InDialog(task, f => Set(f, "SEX", "Concept", "Sex at birth"));
             task.RestoreStateFromXml(task.GetXmlState().Replace("Sex at birth", "Sex as recorded"));
 
             string[] listed = null;
