@@ -455,7 +455,7 @@ namespace ExtendedAttributesCSharp
                                 )
                             ),
                         new XElement(aReusable + "Description",
-                            new XElement(aReusable + "Content", tVarAttribute)
+                            new XElement(aReusable + "Content", de.Value)
                         )
                         ));
                 }

@@ -107,6 +107,9 @@ namespace ExtendedAttributes.Tests
             Assert.All(second.Descendants(l + "Code"), c => Assert.Contains(c.Element(r + "CategoryReference").Element(r + "ID").Value, categories));
             var embargoes = new HashSet<string>(second.Descendants(r + "Embargo").Select(e => e.Element(r + "ID").Value));
             Assert.Equal(2, embargoes.Count);
+            // each Embargo describes itself with the text that the user gave it
+            Assert.Equal(new[] { "Until 2030", "Until 2031" },
+                second.Descendants(r + "Embargo").Select(e => e.Element(r + "Description").Element(r + "Content").Value).OrderBy(v => v));
             Assert.Contains(second.Descendants(l + "EmbargoReference").Single().Element(r + "ID").Value, embargoes);
         }
 
