@@ -82,7 +82,7 @@ namespace ExtendedAttributesCSharp
 }
 .rightSmall {
   font-size: xx-small;
-   text-align:rignt;
+   text-align:right;
  }
 dl.dlDataset {
   padding: 0.5em;
@@ -762,11 +762,9 @@ dd.ddVariables {
 					OleDbCommand command = new OleDbCommand(strQuery, connection);
 					using (OleDbDataReader reader = command.ExecuteReader())
 					{
-						// This is the reader's column count taken as soon as the query runs, not
-						// the number of rows read.
-						nCountInformats = reader.FieldCount;
+						int columnCount = reader.FieldCount;
 
-						logger.InfoFormat("read_MyFormats fieldcount {0}", nCountInformats);
+						logger.InfoFormat("read_MyFormats fieldcount {0}", columnCount);
 
 						string strLastFmtKey = " ";
 						List<List<string>> listFormatEntries = new List<List<string>>();
@@ -776,6 +774,7 @@ dd.ddVariables {
 							if (string.Format("{0}", reader[0]) != "_DUMMY")
 							{
 								logger.InfoFormat(" reading a SimpleCodelistsQuery record");
+								nCountInformats++;
 
 								List<string> slFormatEntry = new List<string>();
 
