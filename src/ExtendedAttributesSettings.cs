@@ -346,7 +346,7 @@ namespace ExtendedAttributesCSharp
                         @"select memname, memlabel, crdateTXT, modateTXT, nobsTXT, nvarTXT, " +
                         "encoding, engine from work._tablemetadata ");
                     logger.InfoFormat("   TableMetadataQuery: {0} ", workTableMetadataQuerystr);
-                    OleDbCommand odbCommand = new OleDbCommand(workTableMetadataQuerystr, odbConnection);
+                    using (OleDbCommand odbCommand = new OleDbCommand(workTableMetadataQuerystr, odbConnection))
                     using (OleDbDataReader rdr = odbCommand.ExecuteReader())
                     {
                         int fCount = rdr.FieldCount;

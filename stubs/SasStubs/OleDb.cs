@@ -58,10 +58,11 @@ namespace System.Data.OleDb
         public void Dispose() { Close(); }
     }
 
-    public class OleDbCommand
+    public class OleDbCommand : IDisposable
     {
         private readonly string commandText;
         private readonly OleDbConnection connection;
+        private SqliteCommand command;
 
         public OleDbCommand(string commandText, OleDbConnection connection)
         {
@@ -77,12 +78,18 @@ namespace System.Data.OleDb
         {
             if (connection.Sqlite == null)
                 throw new InvalidOperationException("ExecuteReader requires an open connection.");
-            var command = connection.Sqlite.CreateCommand();
+            command = connection.Sqlite.CreateCommand();
             // SAS's SQL has no NOTNULL operator, so there the word can only name a column.
             command.CommandText = Regex.Replace(commandText, @"\bnotnull\b", "\"notnull\"", RegexOptions.IgnoreCase);
             foreach (object value in Parameters.Values)
                 command.Parameters.Add(new SqliteParameter { Value = value });
             return new OleDbDataReader(command.ExecuteReader());
+        }
+
+        public void Dispose()
+        {
+            if (command != null)
+                command.Dispose();
         }
     }
 
