@@ -123,10 +123,11 @@ namespace ExtendedAttributesCSharp
             }
             catch (Exception ex)
             {
-                // Errors are logged through the form's logger and a comment-only program is
-                // returned, so the host gets harmless code rather than an exception.
-                dlg.logger.InfoFormat(" Exception caught in GetSASCode {0}", ex.Message);
-                return string.Format(" /*  Exception generated in GetSasCode   */");
+                // Errors are logged through the form's logger and a program that only writes the
+                // error to the SAS log is returned, so the host gets harmless code rather than an
+                // exception, and the failed run shows an ERROR.
+                dlg.logger.ErrorFormat(" Exception caught in GetSASCode {0}", ex.Message);
+                return string.Format(" data _null_; putlog 'ERROR: Exception generated in GetSasCode: {0}'; run;", ex.Message.Replace("'", "''"));
 
             }
         }

@@ -257,9 +257,9 @@ namespace ExtendedAttributesCSharp
             }
             catch (Exception ex)
             {
-                // On any failure the caller still receives text, as a SAS comment, so a submitted
-                // program runs without error instead of breaking.
-                return string.Format("   /*  =>caught SAS Program not generated. Error {0} */", ex.Message);
+                // On any failure the caller still receives text, a step that writes the error to
+                // the SAS log, so a submitted program shows that it was not generated.
+                return string.Format("   data _null_; putlog 'ERROR: SAS Program not generated. Error {0}'; run;", ex.Message.Replace("'", "''"));
             }
         }
 

@@ -36,6 +36,15 @@ namespace ExtendedAttributes.Tests
         }
     
         [Fact]
+        public void SasCodeWithoutActiveDataWritesAnError()
+        {
+            var task = Harness.NewTask(State);
+            ((Host.TaskConsumer)task.Consumer).ActiveData = null;
+
+            Assert.StartsWith("data _null_; putlog 'ERROR: ", task.GetSasCode().Trim());
+        }
+
+        [Fact]
         public void SavedStateRestoresInANewTask()
         {
             string saved = Harness.NewTask(State).GetXmlState();
