@@ -428,7 +428,6 @@ namespace ExtendedAttributesCSharp
                 string tVar; string tVarAttr;
                 UnPackVarAttrKey(de.Key.ToString(), out tVar, out tVarAttr);
                 string tVariable = tVar;
-                string tVarAttribute = tVarAttr;
                 // we might need to add references to Embargo Items later so we need to maintain a list
                 logger.InfoFormat("check for Embargo Attributes");
                 if (tVarAttr == "Embargo")
