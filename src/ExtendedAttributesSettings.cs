@@ -39,7 +39,7 @@ namespace ExtendedAttributesCSharp
         /// Holds the separator position from the most recent UnPackVarAttrKey call; it is shared
         /// state, so unpacking is not safe to run from two threads at once.
         /// </summary>
-        private int dotLoc;            // location of separator in hashVarAttrs Keys
+        private int separatorLoc;            // location of separator in hashVarAttrs Keys
 
         private string extendedAttributesCSharpVersion = "1.04";
         private DateTime extendedAttributesCSharpVersionDateTime = new DateTime(2015, 4, 20); 
@@ -206,9 +206,9 @@ namespace ExtendedAttributesCSharp
         {
             // A key without a NUL gives -1 here and Substring then throws, so every key in
             // hashVarAttrs must come from PackVarAttrKey.
-            dotLoc = VarAttrKey.IndexOf("\0");
-            Var = VarAttrKey.Substring(0,dotLoc);
-            Attribute = VarAttrKey.Substring(dotLoc + 1, VarAttrKey.Length - (dotLoc+1));
+            separatorLoc = VarAttrKey.IndexOf("\0");
+            Var = VarAttrKey.Substring(0,separatorLoc);
+            Attribute = VarAttrKey.Substring(separatorLoc + 1, VarAttrKey.Length - (separatorLoc+1));
         }
 
         public string GetCompleteSasProgram(ISASTaskConsumer3 consumer, ILog logger)

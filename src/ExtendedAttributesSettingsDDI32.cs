@@ -30,7 +30,7 @@ namespace ExtendedAttributesCSharp
 
             #region  create DDI Root elements and namespaces
             // create DDI Root elements and namespaces
-            XNamespace aVerAll = "ddi:instance:3_2";
+            XNamespace aInstance = "ddi:instance:3_2";
             XNamespace aArchive = "ddi:archive:3_2";
             XNamespace aConcept = "ddi:conceptualcomponent:3_2";
             XNamespace aSurvey = "ddi:datacollection:3_2";
@@ -50,7 +50,7 @@ namespace ExtendedAttributesCSharp
 
             // The xmlns prefixes bind the same URIs as the XNamespace values above, so the
             // serialized output uses these short prefixes.
-            var xnameDDIRoot = aVerAll + "FragmentInstance"; ;
+            var xnameDDIRoot = aInstance + "FragmentInstance"; ;
             var xDDIRoot = new XElement(xnameDDIRoot,
                 new XAttribute(XNamespace.Xmlns + "a", "ddi:archive:3_2"),
                 new XAttribute(XNamespace.Xmlns + "c", "ddi:conceptualcomponent:3_2"),
@@ -95,7 +95,7 @@ namespace ExtendedAttributesCSharp
             // add a toplevel reference to the physical instance
 
             string uidPhysicalInstanceID = Guid.NewGuid().ToString();
-            var DDITopRef = new XElement(aVerAll + "TopLevelReference",
+            var DDITopRef = new XElement(aInstance + "TopLevelReference",
                 URN(uidPhysicalInstanceID), Agency(), ID(uidPhysicalInstanceID), Version(),
                 new XElement(aReusable + "TypeOfObject", "PhysicalInstance")
                 );
@@ -140,7 +140,7 @@ namespace ExtendedAttributesCSharp
             #region DDI Physical Instance  (repeatable)
             // create a physical instance for each sas dataset
 
-            var PhysicalInstance = new XElement(aVerAll + "Fragment");
+            var PhysicalInstance = new XElement(aInstance + "Fragment");
             var xPhysInstance =
             new XElement(aPhysInstance + "PhysicalInstance",
                 URN(uidPhysicalInstanceID), Agency(), ID(uidPhysicalInstanceID), Version()
@@ -326,7 +326,7 @@ namespace ExtendedAttributesCSharp
 
             // The Archive is always built, including any lifecycle event, but it is added to the
             // output only when needsArchive is true.
-            var ArchFragment = new XElement(aVerAll + "Fragment");
+            var ArchFragment = new XElement(aInstance + "Fragment");
             string uidArchive = Guid.NewGuid().ToString();
             var xArchive =
             new XElement(aArchive + "Archive",
@@ -350,7 +350,7 @@ namespace ExtendedAttributesCSharp
 
             #region Study Unit Attributes and Embargos
 
-            var xStudyFragment = new XElement(aVerAll + "Fragment");
+            var xStudyFragment = new XElement(aInstance + "Fragment");
             string uidStudyUnit = Guid.NewGuid().ToString();
             var xStudyUnit =
             new XElement(aStudy + "StudyUnit",
@@ -373,7 +373,7 @@ namespace ExtendedAttributesCSharp
             if (hashVarAttrs.ContainsKey(PackVarAttrKey(datasetVariableName, "Study_Universe")))
             {
                 string uidStudyUniverse = Guid.NewGuid().ToString();
-                xDDIRoot.Add(new XElement(aVerAll + "Fragment",
+                xDDIRoot.Add(new XElement(aInstance + "Fragment",
                     new XElement(aConcept + "Universe",
                         URN(uidStudyUniverse), Agency(), ID(uidStudyUniverse), Version(),
                         new XElement(aConcept + "UniverseName",
@@ -463,7 +463,7 @@ namespace ExtendedAttributesCSharp
 
             #region add a DDIArchive Fragment {DataCollection with collection methodology}
 
-            var DataColFragment = new XElement(aVerAll + "Fragment");
+            var DataColFragment = new XElement(aInstance + "Fragment");
             string uidDataColl = Guid.NewGuid().ToString();
             var xDataColl =
             new XElement(aSurvey + "DataCollection",
@@ -482,7 +482,7 @@ namespace ExtendedAttributesCSharp
             // this code tests for attributes in the dataset that call for the presence of either
             // collection methodology or SamplingProcedure and only adds a Methodology fragment 
             // if it is needed.
-            var MethodologyFragment = new XElement(aVerAll + "Fragment");
+            var MethodologyFragment = new XElement(aInstance + "Fragment");
             string uidCollMeth = Guid.NewGuid().ToString();
             var xMethodology =
             new XElement(aSurvey + "Methodology",
@@ -539,7 +539,7 @@ namespace ExtendedAttributesCSharp
             if (hashVarAttrs.ContainsKey(PackVarAttrKey(datasetVariableName, "InstrumentDescription")))
             {
                 string uidInstrumentScheme = Guid.NewGuid().ToString();
-                var InstrumentSchemeFragment = new XElement(aVerAll + "Fragment");
+                var InstrumentSchemeFragment = new XElement(aInstance + "Fragment");
                 var xInstrumentScheme =
                     new XElement(aSurvey + "InstrumentScheme",
                     URN(uidInstrumentScheme), Agency(), ID(uidInstrumentScheme), Version()
@@ -548,7 +548,7 @@ namespace ExtendedAttributesCSharp
                 xDDIRoot.Add(InstrumentSchemeFragment);
 
                 string uidBasilSpec = Guid.NewGuid().ToString();
-                var InstrumentFragment = new XElement(aVerAll + "Fragment");
+                var InstrumentFragment = new XElement(aInstance + "Fragment");
                 var xInstrument =
                     new XElement(aSurvey + "Instrument",
                     URN(uidBasilSpec), Agency(), ID(uidBasilSpec), Version(),
@@ -569,7 +569,7 @@ namespace ExtendedAttributesCSharp
 
             }
 
-            var ProcessingEventSchemeFragment = new XElement(aVerAll + "Fragment");
+            var ProcessingEventSchemeFragment = new XElement(aInstance + "Fragment");
             string uidProcessData = Guid.NewGuid().ToString();
             var xProcessData =
             new XElement(aSurvey + "ProcessingEventScheme",
@@ -595,7 +595,7 @@ namespace ExtendedAttributesCSharp
             {
                 _hasProcessInstr = true;
                 // if there is a cleaning operation defined, add it as a ProcessingEvent
-                var xProcessDataFragment = new XElement(aVerAll + "Fragment");
+                var xProcessDataFragment = new XElement(aInstance + "Fragment");
                 string uidProcessingEvent = Guid.NewGuid().ToString();
                 var xProcessingEvent = new XElement(aSurvey + "ProcessingEvent",
                     URN(uidProcessingEvent), Agency(), ID(uidProcessingEvent), Version(),
@@ -629,7 +629,7 @@ namespace ExtendedAttributesCSharp
             // The DataCollection always references the ProcessingInstructionScheme. The scheme's
             // fragment, however, is added to the root only when a processing-instruction attribute
             // is present.
-            var xProcessingInstructionScheme = new XElement(aVerAll + "Fragment");
+            var xProcessingInstructionScheme = new XElement(aInstance + "Fragment");
             string uidProcessingInstructionScheme = Guid.NewGuid().ToString();
             var xProcessInstrScheme =
                 new XElement(aSurvey + "ProcessingInstructionScheme",
@@ -732,7 +732,7 @@ namespace ExtendedAttributesCSharp
             // SAS has a single record segment, so the link states that one
             // PhysicalRecordSegmentUsed. DataItems are appended in varnum order by the column loop
             // before this fragment is written.
-            var xRecordLayoutSchemeFragment = new XElement(aVerAll + "Fragment");
+            var xRecordLayoutSchemeFragment = new XElement(aInstance + "Fragment");
             // SAS does not support multipoint or more than one record segment
             string uidRecordLayout = Guid.NewGuid().ToString();
             var xRecordLayout =
@@ -781,7 +781,7 @@ namespace ExtendedAttributesCSharp
 
             // This is the scheme used when _UniqueLabels yields no usable rows. Otherwise the loop
             // replaces it at the first format.
-            var xCatFmtFragment = new XElement(aVerAll + "Fragment");
+            var xCatFmtFragment = new XElement(aInstance + "Fragment");
             var xCatFormat = new XElement(aLogical + "CategoryScheme",
                 URN(categorySchemeID), Agency(), ID(categorySchemeID), Version());
 
@@ -806,17 +806,17 @@ namespace ExtendedAttributesCSharp
                             if (string.Format("{0}", reader_uniqueLabels[0]) != "_DUMMY")
                             {
                                 logger.InfoFormat(" reading a UniqueLabelsQuery record");
-                                string uLibraryName = string.Format("{0}", reader_uniqueLabels[0]);
+                                string uFmtName = string.Format("{0}", reader_uniqueLabels[0]);
                                 // new GUID for each format key~label
                                 string uCategoryGUID = Guid.NewGuid().ToString();
-                                string uCategoryID = string.Format("{0}*{1}", uCategoryGUID, uLibraryName);
+                                string uCategoryID = string.Format("{0}*{1}", uCategoryGUID, uFmtName);
                                 string uFormatKeyLabel = string.Format("{0}", reader_uniqueLabels[1]);
                                 // The category key is "format:label". For example, format SEXF
                                 // with label Female gives "SEXF:Female". The code-list loop
                                 // rebuilds the same key from _MyFormats to find the Category each
                                 // Code points to, so the format name and label text must match
                                 // exactly in both tables.
-                                string categoryKey = string.Format("{0}:{1}", uLibraryName, uFormatKeyLabel);
+                                string categoryKey = string.Format("{0}:{1}", uFmtName, uFormatKeyLabel);
                                 logger.InfoFormat("hashAdding categoryID {0} - key", categoryKey);
                                 // A second identical format:label key makes the Add throw. The
                                 // catch then ends the whole read, and the categories after that
@@ -827,7 +827,7 @@ namespace ExtendedAttributesCSharp
                                 // rows must arrive grouped by fmtKey. A format that reappears
                                 // after another format has started gets a second scheme. The value
                                 // " " marks that no scheme is open yet.
-                                if (tFmtName != uLibraryName)
+                                if (tFmtName != uFmtName)
                                 {
                                     // add the previous fragment to the fragment list
                                     if (tFmtName != " ")
@@ -843,18 +843,18 @@ namespace ExtendedAttributesCSharp
                                     // make a new Category Scheme for each format
                                     // add xCatFmtItem's after this
                                     categorySchemeID = Guid.NewGuid().ToString();
-                                    xCatFmtFragment = new XElement(aVerAll + "Fragment");
+                                    xCatFmtFragment = new XElement(aInstance + "Fragment");
                                     xCatFormat = new XElement(aLogical + "CategoryScheme",
                                         URN(categorySchemeID), Agency(), ID(categorySchemeID), Version(),
-                                        new XElement(aReusable + "Label", new XElement(aReusable + "Content", uLibraryName)),
+                                        new XElement(aReusable + "Label", new XElement(aReusable + "Content", uFmtName)),
                                         new XElement(aReusable + "Description",
-                                            new XElement(aReusable + "Content", string.Format("generated from the SAS format {0}", uLibraryName)
+                                            new XElement(aReusable + "Content", string.Format("generated from the SAS format {0}", uFmtName)
                                             )));
-                                    tFmtName = uLibraryName;
+                                    tFmtName = uFmtName;
                                 }
 
                                 // this puts the formats as categories in a scheme with one format per scheme
-                                var xCategoryFragment = new XElement(aVerAll + "Fragment");
+                                var xCategoryFragment = new XElement(aInstance + "Fragment");
                                 var xCategory = new XElement(aLogical + "Category",
                                     URN(uCategoryID), Agency(), ID(uCategoryID), Version(),
                                     new XElement(aReusable + "Label",
@@ -883,7 +883,7 @@ namespace ExtendedAttributesCSharp
 
             #region add Code Lists
 
-            var xCodeFmtFragment = new XElement(aVerAll + "Fragment");
+            var xCodeFmtFragment = new XElement(aInstance + "Fragment");
             var xcodeFormatScheme = new XElement(aLogical + "CodeListScheme",
                 URN(codeListSchemeID), Agency(), ID(codeListSchemeID), Version(),
                 new XElement(aReusable + "Label",
@@ -894,7 +894,7 @@ namespace ExtendedAttributesCSharp
                     ))
                 );
 
-            var xCodeFmtItem = new XElement(aVerAll + "Fragment");
+            var xCodeFmtItem = new XElement(aInstance + "Fragment");
             string tempCLID = Guid.NewGuid().ToString();
             var xCodeFormat = new XElement(aLogical + "CodeList",
                 URN(tempCLID), Agency(), ID(tempCLID), Version());
@@ -939,7 +939,7 @@ namespace ExtendedAttributesCSharp
                                 {
                                     if (tFmtName != " ")
                                     {
-                                        xCodeFmtItem = new XElement(aVerAll + "Fragment");
+                                        xCodeFmtItem = new XElement(aInstance + "Fragment");
                                         xCodeFmtItem.Add(xCodeFormat);
                                         xDDIRoot.Add(xCodeFmtItem);
                                         xcodeFormatScheme.Add(new XElement(aReusable + "CodeListReference",
@@ -982,7 +982,7 @@ namespace ExtendedAttributesCSharp
             }
 
             // add last codescheme
-            xCodeFmtItem = new XElement(aVerAll + "Fragment");
+            xCodeFmtItem = new XElement(aInstance + "Fragment");
             xCodeFmtItem.Add(xCodeFormat);
             xDDIRoot.Add(xCodeFmtItem);
             xcodeFormatScheme.Add(new XElement(aReusable + "CodeListReference",
@@ -993,14 +993,14 @@ namespace ExtendedAttributesCSharp
             xCodeFmtFragment.Add(xcodeFormatScheme);
 
             // also add the SASMissingCategoriesScheme for missing values - could be usefull for other systems supporting missing values
-            var xSASMissingCategoriesSchemeFragment = new XElement(aVerAll + "Fragment");
+            var xSASMissingCategoriesSchemeFragment = new XElement(aInstance + "Fragment");
             // Fixed IDs, not GUIDs, are used for the missing-value categories and codes. Every
             // export therefore names them the same way, and the codes below can reference the
             // categories by string concatenation.
-            string tSASMissinCategoriesID = "ID_SASMissingCategoriesScheme";
-            var xSASMissinCategoriesScheme = new XElement(aLogical + "CategoryScheme");
-            xSASMissinCategoriesScheme.Add(
-                URN(tSASMissinCategoriesID), Agency(), ID(tSASMissinCategoriesID), Version(),
+            string tSASMissingCategoriesID = "ID_SASMissingCategoriesScheme";
+            var xSASMissingCategoriesScheme = new XElement(aLogical + "CategoryScheme");
+            xSASMissingCategoriesScheme.Add(
+                URN(tSASMissingCategoriesID), Agency(), ID(tSASMissingCategoriesID), Version(),
                 new XElement(aLogical + "CategorySchemeName",
                     new XElement(aReusable + "String", "SASMissingCategories")
                 ),
@@ -1013,11 +1013,11 @@ namespace ExtendedAttributesCSharp
                     )));
 
             // Add Categories for the Missing Values SASMissingCategories ~ their GUID is stated here
-            var xSASMissingCategory = new XElement(aVerAll + "Fragment");
+            var xSASMissingCategory = new XElement(aInstance + "Fragment");
             var xSASMissingCategory_SysMis = new XElement(aLogical + "Category");
-            xSASMissingCategory = new XElement(aVerAll + "Fragment");
+            xSASMissingCategory = new XElement(aInstance + "Fragment");
             xSASMissingCategory_SysMis = new XElement(aLogical + "Category",
-                URN(tSASMissinCategoriesID + "_system"), Agency("US.VELRADOR"), ID(tSASMissinCategoriesID + "_system"), Version(),
+                URN(tSASMissingCategoriesID + "_system"), Agency("US.VELRADOR"), ID(tSASMissingCategoriesID + "_system"), Version(),
                     new XElement(aLogical + "CategoryName",
                         new XElement(aReusable + "String", "System Missing Value")
                     ),
@@ -1027,15 +1027,15 @@ namespace ExtendedAttributesCSharp
                 );
             xSASMissingCategory.Add(xSASMissingCategory_SysMis);
             xDDIRoot.Add(xSASMissingCategory);
-            xSASMissinCategoriesScheme.Add(new XElement(aReusable + "CategoryReference",
-                URN(tSASMissinCategoriesID + "_system"), Agency(), ID(tSASMissinCategoriesID + "_system"), Version(),
+            xSASMissingCategoriesScheme.Add(new XElement(aReusable + "CategoryReference",
+                URN(tSASMissingCategoriesID + "_system"), Agency(), ID(tSASMissingCategoriesID + "_system"), Version(),
                 new XElement(aReusable + "TypeOfObject", "Category")
             ));
 
             var xSASMissingCategory_UnderScore = new XElement(aLogical + "Category");
-            xSASMissingCategory = new XElement(aVerAll + "Fragment");
+            xSASMissingCategory = new XElement(aInstance + "Fragment");
             xSASMissingCategory_UnderScore = new XElement(aLogical + "Category",
-                URN(tSASMissinCategoriesID + "_underscore"), Agency("US.VELRADOR"), ID(tSASMissinCategoriesID + "_underscore"), Version(),
+                URN(tSASMissingCategoriesID + "_underscore"), Agency("US.VELRADOR"), ID(tSASMissingCategoriesID + "_underscore"), Version(),
                 new XElement(aLogical + "CategoryName",
                     new XElement(aReusable + "String", "Missing Value _")
                 ),
@@ -1045,8 +1045,8 @@ namespace ExtendedAttributesCSharp
                 );
             xSASMissingCategory.Add(xSASMissingCategory_UnderScore);
             xDDIRoot.Add(xSASMissingCategory);
-            xSASMissinCategoriesScheme.Add(new XElement(aReusable + "CategoryReference",
-                URN(tSASMissinCategoriesID + "_underscore"), Agency(), ID(tSASMissinCategoriesID + "_underscore"), Version(),
+            xSASMissingCategoriesScheme.Add(new XElement(aReusable + "CategoryReference",
+                URN(tSASMissingCategoriesID + "_underscore"), Agency(), ID(tSASMissingCategoriesID + "_underscore"), Version(),
                 new XElement(aReusable + "TypeOfObject", "Category")
             ));
 
@@ -1059,9 +1059,9 @@ namespace ExtendedAttributesCSharp
                 string xcat = string.Format("_{0}", (char)(BaseChar + xsm));
                 string xcat_ext = string.Format(".{0}", (char)(BaseChar + xsm));
                 var xSASMissingCategory_xsm = new XElement(aLogical + "Category");
-                xSASMissingCategory = new XElement(aVerAll + "Fragment");
+                xSASMissingCategory = new XElement(aInstance + "Fragment");
                 xSASMissingCategory_xsm = new XElement(aLogical + "Category",
-                    URN(tSASMissinCategoriesID + xcat), Agency("US.VELRADOR"), ID(tSASMissinCategoriesID + xcat), Version(),
+                    URN(tSASMissingCategoriesID + xcat), Agency("US.VELRADOR"), ID(tSASMissingCategoriesID + xcat), Version(),
                     new XElement(aLogical + "CategoryName",
                         new XElement(aReusable + "String", "Missing Value " + xcat_ext)
                     ),
@@ -1071,19 +1071,19 @@ namespace ExtendedAttributesCSharp
                     );
                 xSASMissingCategory.Add(xSASMissingCategory_xsm);
                 xDDIRoot.Add(xSASMissingCategory);
-                xSASMissinCategoriesScheme.Add(new XElement(aReusable + "CategoryReference",
-                    URN(tSASMissinCategoriesID + xcat), Agency("US.VELRADOR"), ID(tSASMissinCategoriesID + xcat), Version(),
+                xSASMissingCategoriesScheme.Add(new XElement(aReusable + "CategoryReference",
+                    URN(tSASMissingCategoriesID + xcat), Agency("US.VELRADOR"), ID(tSASMissingCategoriesID + xcat), Version(),
                     new XElement(aReusable + "TypeOfObject", "Category")
                 ));
 
             }
-            xSASMissingCategoriesSchemeFragment.Add(xSASMissinCategoriesScheme);
+            xSASMissingCategoriesSchemeFragment.Add(xSASMissingCategoriesScheme);
 
             // Add ID_SASMissingCodes ~ common for all items with missing values
             string tSASMissingCodesID = "ID_SASMissingCodes";
 
 
-            var xSASMissingValueCodesFragment = new XElement(aVerAll + "Fragment");
+            var xSASMissingValueCodesFragment = new XElement(aInstance + "Fragment");
             var xSASMissingCodeList = new XElement(aLogical + "CodeList");
             xSASMissingCodeList = new XElement(aLogical + "CodeList",
                 URN(tSASMissingCodesID), Agency(), ID(tSASMissingCodesID), Version(),
@@ -1100,7 +1100,7 @@ namespace ExtendedAttributesCSharp
             xSASMissingCodeListItem = new XElement(aLogical + "Code",
                 URN(tSASMissingCodesID + "_system"), Agency(), ID(tSASMissingCodesID + "_system"), Version(),
                 new XElement(aReusable + "CategoryReference",
-                    URN(tSASMissinCategoriesID + "_system"), Agency(), ID(tSASMissinCategoriesID + "_system"), Version(),
+                    URN(tSASMissingCategoriesID + "_system"), Agency(), ID(tSASMissingCategoriesID + "_system"), Version(),
                     new XElement(aReusable + "TypeOfObject", "Category")
                 ),
                 new XElement(aReusable + "Value",
@@ -1112,7 +1112,7 @@ namespace ExtendedAttributesCSharp
             xSASMissingCodeListItem = new XElement(aLogical + "Code",
             URN(tSASMissingCodesID + "_underscore"), Agency(), ID(tSASMissingCodesID + "_underscore"), Version(),
             new XElement(aReusable + "CategoryReference",
-                URN(tSASMissinCategoriesID + "_underscore"), Agency(), ID(tSASMissinCategoriesID + "_underscore"), Version(),
+                URN(tSASMissingCategoriesID + "_underscore"), Agency(), ID(tSASMissingCategoriesID + "_underscore"), Version(),
                 new XElement(aReusable + "TypeOfObject", "Category")
             ),
             new XElement(aReusable + "Value",
@@ -1131,7 +1131,7 @@ namespace ExtendedAttributesCSharp
                 xSASMissingCodeListItem = new XElement(aLogical + "Code",
                 URN(tSASMissingCodesID + xcat), Agency(), ID(tSASMissingCodesID + xcat), Version(),
                 new XElement(aReusable + "CategoryReference",
-                    URN(tSASMissinCategoriesID + xcat), Agency(), ID(tSASMissinCategoriesID + xcat), Version(),
+                    URN(tSASMissingCategoriesID + xcat), Agency(), ID(tSASMissingCategoriesID + xcat), Version(),
                     new XElement(aReusable + "TypeOfObject", "Category")
                 ),
                 new XElement(aReusable + "Value",
@@ -1144,11 +1144,11 @@ namespace ExtendedAttributesCSharp
             xDDIRoot.Add(xSASMissingValueCodesFragment);
 
             // Add Managed Missing Value Representation
-            var xManagedMissingValueRepresentectationFragment = new XElement(aVerAll + "Fragment");
-            var xManagedMissingValueRepresentectation = new XElement(aReusable + "ManagedMissingValuesRepresentation");
+            var xManagedMissingValueRepresentationFragment = new XElement(aInstance + "Fragment");
+            var xManagedMissingValueRepresentation = new XElement(aReusable + "ManagedMissingValuesRepresentation");
             // The representation points to the shared SAS missing CodeList. Its ID is the one
             // numeric variables reference in their VariableRepresentation.
-            xManagedMissingValueRepresentectation = new XElement(aReusable + "ManagedMissingValuesRepresentation",
+            xManagedMissingValueRepresentation = new XElement(aReusable + "ManagedMissingValuesRepresentation",
                 URN(managedMissingValuesRepresentationID), Agency(), ID(managedMissingValuesRepresentationID), Version(),
                 new XElement(aReusable + "Label",
                         new XElement(aReusable + "Content", "SAS and Stata Numeric Missing Values")),
@@ -1165,10 +1165,10 @@ namespace ExtendedAttributesCSharp
                     );
 
 
-            xManagedMissingValueRepresentectationFragment.Add(xManagedMissingValueRepresentectation);
-            xDDIRoot.Add(xManagedMissingValueRepresentectationFragment);
+            xManagedMissingValueRepresentationFragment.Add(xManagedMissingValueRepresentation);
+            xDDIRoot.Add(xManagedMissingValueRepresentationFragment);
 
-            var xManFmtFragment = new XElement(aVerAll + "Fragment");
+            var xManFmtFragment = new XElement(aInstance + "Fragment");
             var xmanFormatScheme = new XElement(aReusable + "ManagedRepresentationScheme",
                 URN(managedNumericRepresentationSchemeID), Agency(), ID(managedNumericRepresentationSchemeID), Version(),
                 new XElement(aReusable + "Label",
@@ -1277,7 +1277,7 @@ namespace ExtendedAttributesCSharp
 
             #region add Variable Schemes
 
-            var xVarScheme = new XElement(aVerAll + "Fragment");
+            var xVarScheme = new XElement(aInstance + "Fragment");
             var xVariableScheme = new XElement(aLogical + "VariableScheme",
                 URN(variableSchemeID), Agency(), ID(variableSchemeID), Version(),
                 new XElement(aReusable + "Label",
@@ -1297,27 +1297,27 @@ namespace ExtendedAttributesCSharp
                     string _columnMetadataQuery = string.Format(
                         @"select libname, memname, memtype, name, type, length, npos, varnum, label, format, informat, idxusage, sortedby, xtype, notnull, precision, scale, transcode, fmtName, xname, xlabel, represents, formatDescription, uFmtName, hasRange, ConstraintNote, fmtKey, fmtlevels, NLevels, UnformattedValues from work._columnMetadata order by varnum");
                     logger.InfoFormat("   ColumnMetadataQuery: {0} ", _columnMetadataQuery);
-                    OleDbCommand xcmd_columnMetada = new OleDbCommand(_columnMetadataQuery, sasConnection);
-                    using (OleDbDataReader reader_columnMetada = xcmd_columnMetada.ExecuteReader())
+                    OleDbCommand xcmd_columnMetadata = new OleDbCommand(_columnMetadataQuery, sasConnection);
+                    using (OleDbDataReader reader_columnMetadata = xcmd_columnMetadata.ExecuteReader())
                     {
-                        int xFieldCount = reader_columnMetada.FieldCount;
-                        while (reader_columnMetada.Read())
+                        int xFieldCount = reader_columnMetadata.FieldCount;
+                        while (reader_columnMetadata.Read())
                         {
-                            string tvarFIELD = string.Format("{0}", reader_columnMetada[3]);
-                            string tvarLABEL = string.Format("{0}", reader_columnMetada[8]);
-                            string tvarTYPE = string.Format("{0}", reader_columnMetada[4]);
-                            string tvarLENGTH = string.Format("{0}", reader_columnMetada[5]);
-                            string tvarFORMAT = string.Format("{0}", reader_columnMetada[9]);
-                            string tvarREPRESENTS = string.Format("{0}", reader_columnMetada[21]);
-                            string tvarUFMTNAME = string.Format("{0}", reader_columnMetada[23]);
-                            string tvarHASRANGE = string.Format("{0}", reader_columnMetada[24]);
-                            string tvarCONSTRAINTNOTE = string.Format("{0}", reader_columnMetada[25]);
-                            string tvarFMTKEY = string.Format("{0}", reader_columnMetada[26]);
-                            string tvarFMTLEVELS = string.Format("{0}", reader_columnMetada[27]);
-                            string tvarNLEVELS = string.Format("{0}", reader_columnMetada[28]);
-                            string tvarUNFORMATTEDVALUES = string.Format("{0}", reader_columnMetada[29]);
+                            string tvarFIELD = string.Format("{0}", reader_columnMetadata[3]);
+                            string tvarLABEL = string.Format("{0}", reader_columnMetadata[8]);
+                            string tvarTYPE = string.Format("{0}", reader_columnMetadata[4]);
+                            string tvarLENGTH = string.Format("{0}", reader_columnMetadata[5]);
+                            string tvarFORMAT = string.Format("{0}", reader_columnMetadata[9]);
+                            string tvarREPRESENTS = string.Format("{0}", reader_columnMetadata[21]);
+                            string tvarUFMTNAME = string.Format("{0}", reader_columnMetadata[23]);
+                            string tvarHASRANGE = string.Format("{0}", reader_columnMetadata[24]);
+                            string tvarCONSTRAINTNOTE = string.Format("{0}", reader_columnMetadata[25]);
+                            string tvarFMTKEY = string.Format("{0}", reader_columnMetadata[26]);
+                            string tvarFMTLEVELS = string.Format("{0}", reader_columnMetadata[27]);
+                            string tvarNLEVELS = string.Format("{0}", reader_columnMetadata[28]);
+                            string tvarUNFORMATTEDVALUES = string.Format("{0}", reader_columnMetadata[29]);
 
-                            var xCatVarFragment = new XElement(aVerAll + "Fragment");
+                            var xCatVarFragment = new XElement(aInstance + "Fragment");
                             // Each column name must be in hashVariableIDs. That one ID is used for
                             // the Variable, its DataItem in the RecordLayout, its VariableScheme
                             // reference and its VariableStatistics.
@@ -1405,21 +1405,21 @@ namespace ExtendedAttributesCSharp
 
                             StringBuilder sbVarDescription = new StringBuilder();
                             sbVarDescription.AppendFormat("Variable {0} - {1} \n SAS Specific metadata:\n", tvarFIELD, tvarLABEL);
-                            sbVarDescription.AppendFormat("  SAS varnum: {0}\n", reader_columnMetada[7]);
-                            sbVarDescription.AppendFormat("  SAS format: {0}\n", reader_columnMetada[9]);
-                            sbVarDescription.AppendFormat("  SAS informat: {0}\n", reader_columnMetada[10]);
-                            sbVarDescription.AppendFormat("  SAS idxusage: {0}\n", reader_columnMetada[11]);
-                            sbVarDescription.AppendFormat("  SAS sortedby: {0}\n", reader_columnMetada[12]);
-                            sbVarDescription.AppendFormat("  SAS notnull: {0}\n", reader_columnMetada[14]);
-                            sbVarDescription.AppendFormat("  SAS precision: {0}\n", reader_columnMetada[15]);
-                            sbVarDescription.AppendFormat("  SAS scale: {0}\n", reader_columnMetada[16]);
-                            sbVarDescription.AppendFormat("  SAS transcode: {0}\n", reader_columnMetada[17]);
+                            sbVarDescription.AppendFormat("  SAS varnum: {0}\n", reader_columnMetadata[7]);
+                            sbVarDescription.AppendFormat("  SAS format: {0}\n", reader_columnMetadata[9]);
+                            sbVarDescription.AppendFormat("  SAS informat: {0}\n", reader_columnMetadata[10]);
+                            sbVarDescription.AppendFormat("  SAS idxusage: {0}\n", reader_columnMetadata[11]);
+                            sbVarDescription.AppendFormat("  SAS sortedby: {0}\n", reader_columnMetadata[12]);
+                            sbVarDescription.AppendFormat("  SAS notnull: {0}\n", reader_columnMetadata[14]);
+                            sbVarDescription.AppendFormat("  SAS precision: {0}\n", reader_columnMetadata[15]);
+                            sbVarDescription.AppendFormat("  SAS scale: {0}\n", reader_columnMetadata[16]);
+                            sbVarDescription.AppendFormat("  SAS transcode: {0}\n", reader_columnMetadata[17]);
                             // An UnformattedValues flag of "1" means the data holds more distinct
                             // values than the format labels. Such a variable is described and
                             // represented as labeled numeric.
                             if ((tvarTYPE == "num") && (tvarUNFORMATTEDVALUES == "1")) { sbVarDescription.AppendFormat("This numeric variable has a format with {0} discrete values but has {1} unique data values. It is treated as a labeled numeric variable, not as a categorical variable.\n", tvarFMTLEVELS, tvarNLEVELS); }
                             if ((tvarTYPE == "num") && (tvarHASRANGE == "1")) { sbVarDescription.AppendFormat("This numeric variable has a format using ranges. It is treated as a labeled numeric variable, not as a categorical variable.\n", tvarFMTLEVELS, tvarNLEVELS); }
-                            if (tvarCONSTRAINTNOTE != "") { sbVarDescription.AppendFormat("  {0}\n", reader_columnMetada[25]); }
+                            if (tvarCONSTRAINTNOTE != "") { sbVarDescription.AppendFormat("  {0}\n", reader_columnMetadata[25]); }
                             if (tvarREPRESENTS != "")
                             {
                                 sbVarDescription.AppendFormat("This variable represents {0}\n", tvarREPRESENTS);
@@ -1436,7 +1436,7 @@ namespace ExtendedAttributesCSharp
                             if (hashVarAttrs.ContainsKey(PackVarAttrKey(tvarFIELD, "Universe")))
                             {
                                 string uidVariableUniverse = Guid.NewGuid().ToString();
-                                xDDIRoot.Add(new XElement(aVerAll + "Fragment",
+                                xDDIRoot.Add(new XElement(aInstance + "Fragment",
                                     new XElement(aConcept + "Universe",
                                         URN(uidVariableUniverse), Agency(), ID(uidVariableUniverse), Version(),
                                         new XElement(aConcept + "UniverseName",
@@ -1461,7 +1461,7 @@ namespace ExtendedAttributesCSharp
                             if (hashVarAttrs.ContainsKey(PackVarAttrKey(tvarFIELD, "Concept")))
                             {
                                 string uidVariableConcept = Guid.NewGuid().ToString();
-                                xDDIRoot.Add(new XElement(aVerAll + "Fragment",
+                                xDDIRoot.Add(new XElement(aInstance + "Fragment",
                                     new XElement(aConcept + "Concept",
                                         URN(uidVariableConcept), Agency(), ID(uidVariableConcept), Version(),
                                         new XElement(aConcept + "ConceptName",
@@ -1486,7 +1486,7 @@ namespace ExtendedAttributesCSharp
                             {
                                 // variable question
                                 string uidQuestion = Guid.NewGuid().ToString();
-                                var QuestionFragment = new XElement(aVerAll + "Fragment");
+                                var QuestionFragment = new XElement(aInstance + "Fragment");
                                 var xQuestionItem =
                                     new XElement(aSurvey + "QuestionItem",
                                     URN(uidQuestion), Agency(), ID(uidQuestion), Version());
@@ -1588,7 +1588,7 @@ namespace ExtendedAttributesCSharp
                             if (hashVarAttrs.ContainsKey(PackVarAttrKey(tvarFIELD, "ImputationDescription")))
                             {
                                 logger.InfoFormat("     Adding ImputationReference for {0}", tvarFIELD);
-                                var xProcessingFragment = new XElement(aVerAll + "Fragment");
+                                var xProcessingFragment = new XElement(aInstance + "Fragment");
                                 string uidImputationEvent = Guid.NewGuid().ToString();
                                 var xProcessingEvent =
                                     new XElement(aSurvey + "GenerationInstruction",
@@ -1621,7 +1621,7 @@ namespace ExtendedAttributesCSharp
                             if (hashVarAttrs.ContainsKey(PackVarAttrKey(tvarFIELD, "ProcessingDescription")))
                             {
                                 logger.InfoFormat("     adding processingDescription for {0}", tvarFIELD);
-                                var xProcessingFragment = new XElement(aVerAll + "Fragment");
+                                var xProcessingFragment = new XElement(aInstance + "Fragment");
                                 string uidProcessingEvent = Guid.NewGuid().ToString();
                                 var xProcessingEvent =
                                     new XElement(aSurvey + "GenerationInstruction",
@@ -1929,7 +1929,7 @@ namespace ExtendedAttributesCSharp
                                 }
                                 //also add this VariableStatistics element
                                 // so the UnfilteredCategories goes out, not empty
-                                var xVarStatsFrag = new XElement(aVerAll + "Fragment");
+                                var xVarStatsFrag = new XElement(aInstance + "Fragment");
                                 xVarStatsFrag.Add(xVarStats);
                                 xDDIRoot.Add(xVarStatsFrag);
                                 xStatisticalSummary.Add(new XElement(aPhysInstance + "VariableStatisticsReference",
@@ -1956,7 +1956,7 @@ namespace ExtendedAttributesCSharp
                     // close the datafile
                     sasConnection.Close();
                 }
-                catch (Exception ex_columnMetada) { logger.InfoFormat("/*  =>caught Error trying to read work._ColumnMetadata: {0} */ \n", ex_columnMetada.Message); }
+                catch (Exception ex_columnMetadata) { logger.InfoFormat("/*  =>caught Error trying to read work._ColumnMetadata: {0} */ \n", ex_columnMetadata.Message); }
             }
 
             // The VariableScheme is wrapped only after the column loop, so it carries a
@@ -1987,15 +1987,15 @@ namespace ExtendedAttributesCSharp
 
             // Standalone "no" is declared. The saved file carries the declaration, while
             // XDocument.ToString leaves it out of the returned text.
-            XDeclaration declaratation = new XDeclaration("1.0", "utf-8", "no");
-            XDocument d2 = new XDocument(declaratation,
+            XDeclaration declaration = new XDeclaration("1.0", "utf-8", "no");
+            XDocument xDDIDoc = new XDocument(declaration,
                 xDDIRoot
                 );
             // The document is kept on the instance and saved before the XML text is returned.
-            DDI32XmlDoc = d2;
-            SaveDDI32ToFile(d2);
+            DDI32XmlDoc = xDDIDoc;
+            SaveDDI32ToFile(xDDIDoc);
 
-            return d2.ToString();
+            return xDDIDoc.ToString();
         }
         #endregion
     }
