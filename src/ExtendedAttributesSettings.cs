@@ -349,8 +349,6 @@ namespace ExtendedAttributesCSharp
                     using (OleDbCommand odbCommand = new OleDbCommand(workTableMetadataQuerystr, odbConnection))
                     using (OleDbDataReader rdr = odbCommand.ExecuteReader())
                     {
-                        int fCount = rdr.FieldCount;
-
                         // If the query returns more than one row, each row overwrites the last, so
                         // only the final row's values are returned.
                         while (rdr.Read())

@@ -187,8 +187,6 @@ dd.ddVariables {
 
 			body.Add(dsdlExtendedAttributes);
 
-			cndConnection = assignedSasServer.GetOleDbConnection();
-
 			body.Add(new XElement("p", new XAttribute("class", "SectionHead"), "Variables"));
 
 			// Any failure in the query or while reading stops the variables section at the last
@@ -208,10 +206,9 @@ dd.ddVariables {
 					OleDbCommand command = new OleDbCommand(strQuery, connection);
 					using (OleDbDataReader reader = command.ExecuteReader())
 					{
-						int columnCount = reader.FieldCount;
 						while (reader.Read())
 						{
-							// pick out some interestig items
+							// pick out some interesting items
 
 							string VariableName = string.Format("{0}", reader[3]);
 
@@ -457,8 +454,8 @@ dd.ddVariables {
 								foreach (KeyValuePair<string, string> kvp in sdStatsKeyVal)
 								{
 									StatTable.Add(new XElement("tr",
-										new XElement("th", new XAttribute("scope", "row"), new XAttribute("class", "FormatCell"), kvp.Key.ToString()),
-										new XElement("td", new XAttribute("class", "FormatCell"), kvp.Value.ToString())
+										new XElement("th", new XAttribute("scope", "row"), new XAttribute("class", "FormatCell"), kvp.Key),
+										new XElement("td", new XAttribute("class", "FormatCell"), kvp.Value)
 									));
 								}
 

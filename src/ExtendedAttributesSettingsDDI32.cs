@@ -50,7 +50,7 @@ namespace ExtendedAttributesCSharp
 
             // The xmlns prefixes bind the same URIs as the XNamespace values above, so the
             // serialized output uses these short prefixes.
-            var xnameDDIRoot = aInstance + "FragmentInstance"; ;
+            var xnameDDIRoot = aInstance + "FragmentInstance";
             var xDDIRoot = new XElement(xnameDDIRoot,
                 new XAttribute(XNamespace.Xmlns + "a", "ddi:archive:3_2"),
                 new XAttribute(XNamespace.Xmlns + "c", "ddi:conceptualcomponent:3_2"),
@@ -116,7 +116,6 @@ namespace ExtendedAttributesCSharp
                     // version are built from those.
                     using (OleDbDataReader reader_tableMetadata = xcmd_tableMetadata.ExecuteReader())
                     {
-                        int xfieldcount = reader_tableMetadata.FieldCount;
                         while (reader_tableMetadata.Read())
                         {
                             // Formatting through "{0}" turns a DBNull column into an empty string
@@ -182,11 +181,9 @@ namespace ExtendedAttributesCSharp
                             new XElement(aReusable + "TypeOfObject", "PhysicalInstance")
                             )
                         ),
-                     new XElement(
                         new XElement(aReusable + "NoteContent",
                             new XElement(aReusable + "Content", hashVarAttrs[PackVarAttrKey(datasetVariableName, "Note")])
                          )
-                     )
                     ));
             }
 
@@ -427,18 +424,17 @@ namespace ExtendedAttributesCSharp
             {
                 string tVar; string tVarAttr;
                 UnPackVarAttrKey(de.Key.ToString(), out tVar, out tVarAttr);
-                string tVariable = tVar;
                 // we might need to add references to Embargo Items later so we need to maintain a list
                 logger.InfoFormat("check for Embargo Attributes");
                 if (tVarAttr == "Embargo")
                 {
                     string uidEmbargo = Guid.NewGuid().ToString();
-                    logger.InfoFormat("    embargo on variable {0}", tVariable);
-                    try { hashEmbargoIDs.Add(tVariable, uidEmbargo); } catch (Exception ex_embargo) { logger.InfoFormat("/*    =>caught   Error trying to add to hashEmbargoIDs: {0} */ \n", ex_embargo.Message); }
+                    logger.InfoFormat("    embargo on variable {0}", tVar);
+                    try { hashEmbargoIDs.Add(tVar, uidEmbargo); } catch (Exception ex_embargo) { logger.InfoFormat("/*    =>caught   Error trying to add to hashEmbargoIDs: {0} */ \n", ex_embargo.Message); }
 
                     try
                     {
-                        string tstring = hashEmbargoIDs[tVariable].ToString();
+                        string tstring = hashEmbargoIDs[tVar].ToString();
                         logger.InfoFormat("       ID is  {0}", tstring);
                     }
                     catch (Exception ex_getembargo)
@@ -450,7 +446,7 @@ namespace ExtendedAttributesCSharp
                         URN(uidEmbargo), Agency(), ID(uidEmbargo), Version(),
                         new XElement(aReusable + "EmbargoName",
                             new XElement(aReusable + "String",
-                                tVariable == datasetVariableName ? string.Format(@"Embargo for the Dataset") : string.Format(@"Embargo for the variable {0}", tVariable)
+                                tVar == datasetVariableName ? string.Format(@"Embargo for the Dataset") : string.Format(@"Embargo for the variable {0}", tVar)
                                 )
                             ),
                         new XElement(aReusable + "Description",
@@ -1014,9 +1010,7 @@ namespace ExtendedAttributesCSharp
 
             // Add Categories for the Missing Values SASMissingCategories ~ their GUID is stated here
             var xSASMissingCategory = new XElement(aInstance + "Fragment");
-            var xSASMissingCategory_SysMis = new XElement(aLogical + "Category");
-            xSASMissingCategory = new XElement(aInstance + "Fragment");
-            xSASMissingCategory_SysMis = new XElement(aLogical + "Category",
+            var xSASMissingCategory_SysMis = new XElement(aLogical + "Category",
                 URN(tSASMissingCategoriesID + "_system"), Agency("US.VELRADOR"), ID(tSASMissingCategoriesID + "_system"), Version(),
                     new XElement(aLogical + "CategoryName",
                         new XElement(aReusable + "String", "System Missing Value")
@@ -1032,9 +1026,8 @@ namespace ExtendedAttributesCSharp
                 new XElement(aReusable + "TypeOfObject", "Category")
             ));
 
-            var xSASMissingCategory_UnderScore = new XElement(aLogical + "Category");
             xSASMissingCategory = new XElement(aInstance + "Fragment");
-            xSASMissingCategory_UnderScore = new XElement(aLogical + "Category",
+            var xSASMissingCategory_UnderScore = new XElement(aLogical + "Category",
                 URN(tSASMissingCategoriesID + "_underscore"), Agency("US.VELRADOR"), ID(tSASMissingCategoriesID + "_underscore"), Version(),
                 new XElement(aLogical + "CategoryName",
                     new XElement(aReusable + "String", "Missing Value _")
@@ -1058,9 +1051,8 @@ namespace ExtendedAttributesCSharp
             {
                 string xcat = string.Format("_{0}", (char)(BaseChar + xsm));
                 string xcat_ext = string.Format(".{0}", (char)(BaseChar + xsm));
-                var xSASMissingCategory_xsm = new XElement(aLogical + "Category");
                 xSASMissingCategory = new XElement(aInstance + "Fragment");
-                xSASMissingCategory_xsm = new XElement(aLogical + "Category",
+                var xSASMissingCategory_xsm = new XElement(aLogical + "Category",
                     URN(tSASMissingCategoriesID + xcat), Agency("US.VELRADOR"), ID(tSASMissingCategoriesID + xcat), Version(),
                     new XElement(aLogical + "CategoryName",
                         new XElement(aReusable + "String", "Missing Value " + xcat_ext)
@@ -1084,8 +1076,7 @@ namespace ExtendedAttributesCSharp
 
 
             var xSASMissingValueCodesFragment = new XElement(aInstance + "Fragment");
-            var xSASMissingCodeList = new XElement(aLogical + "CodeList");
-            xSASMissingCodeList = new XElement(aLogical + "CodeList",
+            var xSASMissingCodeList = new XElement(aLogical + "CodeList",
                 URN(tSASMissingCodesID), Agency(), ID(tSASMissingCodesID), Version(),
                 new XElement(aLogical + "CodeListName", new XElement(aReusable + "String", "SAS Missing Codes")),
                 new XElement(aReusable + "Description",
@@ -1093,11 +1084,10 @@ namespace ExtendedAttributesCSharp
 @"SAS and Stata allow for 28 different numeric missing values. All of these values correspond to  'sentinel'values in the sense of ISO 11404.They are not numbers but are included in the numeric data types (numeric, date(time), boolean.In SAS all missing values compare as less than any valid value. In Stata all missing values compare as larger than any missing value.In both systems the missing values are ordered . less than .a less than .b less than ... less than .zThe default (system missing value) is represented by the character . (period)Special missing values are represented as .A, .B, ...  .Z and ._"
                 ))
             );
-            var xSASMissingCodeListItem = new XElement(aLogical + "Code");
             // Each missing-value Code points to the Category with the same suffix, such as
             // "_system", "_underscore" or "_A". The suffixes here must stay in step with the
             // category loop above.
-            xSASMissingCodeListItem = new XElement(aLogical + "Code",
+            var xSASMissingCodeListItem = new XElement(aLogical + "Code",
                 URN(tSASMissingCodesID + "_system"), Agency(), ID(tSASMissingCodesID + "_system"), Version(),
                 new XElement(aReusable + "CategoryReference",
                     URN(tSASMissingCategoriesID + "_system"), Agency(), ID(tSASMissingCategoriesID + "_system"), Version(),
@@ -1121,7 +1111,6 @@ namespace ExtendedAttributesCSharp
             );
             xSASMissingCodeList.Add(xSASMissingCodeListItem);
 
-            BaseChar = 'A';
             // This loop repeats the A to Z mapping of the category loop so that each Code's suffix
             // lines up with a Category ID.
             for (int xsm = 0; xsm <= 25; xsm++)
@@ -1145,10 +1134,9 @@ namespace ExtendedAttributesCSharp
 
             // Add Managed Missing Value Representation
             var xManagedMissingValueRepresentationFragment = new XElement(aInstance + "Fragment");
-            var xManagedMissingValueRepresentation = new XElement(aReusable + "ManagedMissingValuesRepresentation");
             // The representation points to the shared SAS missing CodeList. Its ID is the one
             // numeric variables reference in their VariableRepresentation.
-            xManagedMissingValueRepresentation = new XElement(aReusable + "ManagedMissingValuesRepresentation",
+            var xManagedMissingValueRepresentation = new XElement(aReusable + "ManagedMissingValuesRepresentation",
                 URN(managedMissingValuesRepresentationID), Agency(), ID(managedMissingValuesRepresentationID), Version(),
                 new XElement(aReusable + "Label",
                         new XElement(aReusable + "Content", "SAS and Stata Numeric Missing Values")),
@@ -1180,8 +1168,7 @@ namespace ExtendedAttributesCSharp
                 );
 
             string ttemprepID = Guid.NewGuid().ToString();
-            var xNumRange = new XElement(aReusable + "ManagedNumericRepresentation");
-            xNumRange = new XElement(aReusable + "ManagedNumericRepresentation",
+            var xNumRange = new XElement(aReusable + "ManagedNumericRepresentation",
                 URN(ttemprepID), Agency(), ID(ttemprepID), Version());
 
             using (var sasConnection = serverInfo.GetOleDbConnection())
@@ -1300,7 +1287,6 @@ namespace ExtendedAttributesCSharp
                     OleDbCommand xcmd_columnMetadata = new OleDbCommand(_columnMetadataQuery, sasConnection);
                     using (OleDbDataReader reader_columnMetadata = xcmd_columnMetadata.ExecuteReader())
                     {
-                        int xFieldCount = reader_columnMetadata.FieldCount;
                         while (reader_columnMetadata.Read())
                         {
                             string tvarFIELD = string.Format("{0}", reader_columnMetadata[3]);
@@ -1357,11 +1343,6 @@ namespace ExtendedAttributesCSharp
                                         tClassLevel = "";
                                         break;
                                 }
-                            }
-
-                            if (hashVarAttrs.ContainsKey(PackVarAttrKey(tvarFIELD, "Scale")))
-                            {
-                                string tclassScale = hashVarAttrs[PackVarAttrKey(tvarFIELD, "Scale")].ToString();
                             }
 
                             string tVarDescription = "";
@@ -1906,23 +1887,23 @@ namespace ExtendedAttributesCSharp
                                 { // and then add
                                     if (tCanBeContinuous)
                                     {
-                                        logger.InfoFormat("             Adding a SummaryStatistic Key={0}  Value={1}", kvp.Key.ToString(), kvp.Value.ToString());
+                                        logger.InfoFormat("             Adding a SummaryStatistic Key={0}  Value={1}", kvp.Key, kvp.Value);
                                         xVarStats.Add(
                                             new XElement(aPhysInstance + "SummaryStatistic",
-                                                new XElement(aPhysInstance + "TypeOfSummaryStatistic", kvp.Key.ToString()),
-                                                new XElement(aPhysInstance + "Statistic", kvp.Value.ToString())
+                                                new XElement(aPhysInstance + "TypeOfSummaryStatistic", kvp.Key),
+                                                new XElement(aPhysInstance + "Statistic", kvp.Value)
                                             ));
                                     }
                                     if ((tIsNumeric) || (tIsString))
                                     {
-                                        logger.InfoFormat("             Adding VariableCategory Key={0}  Value={1}", kvp.Key.ToString(), kvp.Value.ToString());
+                                        logger.InfoFormat("             Adding VariableCategory Key={0}  Value={1}", kvp.Key, kvp.Value);
                                         xUnfilteredCats.Add(new XElement(aPhysInstance + "VariableCategory",
                                             new XElement(aPhysInstance + "CategoryValue",
-                                                new XElement(aReusable + "Value", kvp.Key.ToString())
+                                                new XElement(aReusable + "Value", kvp.Key)
                                             ),
                                             new XElement(aPhysInstance + "CategoryStatistic",
                                                 new XElement(aPhysInstance + "TypeOfCategoryStatistic", "Frequency"),
-                                                new XElement(aPhysInstance + "Statistic", kvp.Value.ToString())
+                                                new XElement(aPhysInstance + "Statistic", kvp.Value)
                                             ))
                                         );
                                     }
