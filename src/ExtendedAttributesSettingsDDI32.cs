@@ -139,7 +139,7 @@ namespace ExtendedAttributesCSharp
             #region DDI Physical Instance  (repeatable)
             // create a physical instance for each sas dataset
 
-            var PhysicalInstance = new XElement(aInstance + "Fragment");
+            var PhysicalInstanceFragment = new XElement(aInstance + "Fragment");
             var xPhysInstance =
             new XElement(aPhysInstance + "PhysicalInstance",
                 URN(uidPhysicalInstanceID), Agency(), ID(uidPhysicalInstanceID), Version()
@@ -298,7 +298,7 @@ namespace ExtendedAttributesCSharp
             }
 
 
-            PhysicalInstance.Add(xPhysInstance);
+            PhysicalInstanceFragment.Add(xPhysInstance);
             #endregion
 
             #region Link Archive ExtendedAttributeAuthorities
@@ -625,13 +625,13 @@ namespace ExtendedAttributesCSharp
             // The DataCollection always references the ProcessingInstructionScheme. The scheme's
             // fragment, however, is added to the root only when a processing-instruction attribute
             // is present.
-            var xProcessingInstructionScheme = new XElement(aInstance + "Fragment");
+            var xProcessingInstructionSchemeFragment = new XElement(aInstance + "Fragment");
             string uidProcessingInstructionScheme = Guid.NewGuid().ToString();
             var xProcessInstrScheme =
                 new XElement(aSurvey + "ProcessingInstructionScheme",
                 URN(uidProcessingInstructionScheme), Agency(), ID(uidProcessingInstructionScheme), Version()
                 );
-            xProcessingInstructionScheme.Add(xProcessInstrScheme);
+            xProcessingInstructionSchemeFragment.Add(xProcessInstrScheme);
             xDataColl.Add(new XElement(aSurvey + "ProcessingInstructionSchemeReference",
                     URN(uidProcessingInstructionScheme), Agency(), ID(uidProcessingInstructionScheme), Version(),
                         new XElement(aReusable + "TypeOfObject", "ProcessingInstructionScheme")
@@ -655,7 +655,7 @@ namespace ExtendedAttributesCSharp
                 // The fragment has no parent, so it is added by reference.
                 // GenerationInstructionReference elements that the variable loop adds to the
                 // scheme later still appear in the output.
-                xDDIRoot.Add(xProcessingInstructionScheme);
+                xDDIRoot.Add(xProcessingInstructionSchemeFragment);
             }
 
             // if there are any Study Level Attributes add the datacollection after
@@ -1264,7 +1264,7 @@ namespace ExtendedAttributesCSharp
 
             #region add Variable Schemes
 
-            var xVarScheme = new XElement(aInstance + "Fragment");
+            var xVarSchemeFragment = new XElement(aInstance + "Fragment");
             var xVariableScheme = new XElement(aLogical + "VariableScheme",
                 URN(variableSchemeID), Agency(), ID(variableSchemeID), Version(),
                 new XElement(aReusable + "Label",
@@ -1842,15 +1842,15 @@ namespace ExtendedAttributesCSharp
                             // format is numeric categorical.
                             bool tCanBeContinuous = ((tvarTYPE == "num") & (tvarREPRESENTS != "Date") & (tvarREPRESENTS != "Time") & (tvarREPRESENTS != "DateTime") & ((tvarUFMTNAME == "") | (tvarHASRANGE == "1") | (tvarUNFORMATTEDVALUES == "1")));
                             logger.InfoFormat("   VarIsContinuous ={0}", tCanBeContinuous);
-                            bool tIsNumeric = ((tvarTYPE == "num") & (tvarUFMTNAME != "") & ((tvarHASRANGE != "1") & (tvarUNFORMATTEDVALUES != "1")));
-                            logger.InfoFormat("   VarIsNumericCategorical ={0}", tIsNumeric);
-                            bool tIsString = ((tvarTYPE == "char") & (tvarUFMTNAME != "") & ((tvarHASRANGE != "1") & (tvarUNFORMATTEDVALUES != "1")));
-                            logger.InfoFormat("   VarIsCharacterCategorical ={0}", tIsString);
+                            bool tIsNumericCategorical = ((tvarTYPE == "num") & (tvarUFMTNAME != "") & ((tvarHASRANGE != "1") & (tvarUNFORMATTEDVALUES != "1")));
+                            logger.InfoFormat("   VarIsNumericCategorical ={0}", tIsNumericCategorical);
+                            bool tIsCharacterCategorical = ((tvarTYPE == "char") & (tvarUFMTNAME != "") & ((tvarHASRANGE != "1") & (tvarUNFORMATTEDVALUES != "1")));
+                            logger.InfoFormat("   VarIsCharacterCategorical ={0}", tIsCharacterCategorical);
                             string tempUIDVarStats = Guid.NewGuid().ToString();
                             var xVarStats = new XElement(aPhysInstance + "VariableStatistics",
                             URN(tempUIDVarStats), Agency(), ID(tempUIDVarStats), Version());
                             //See if this variable is continuous, categorized numeric or categorized character
-                            if ((tCanBeContinuous) || (tIsNumeric) || (tIsString))
+                            if ((tCanBeContinuous) || (tIsNumericCategorical) || (tIsCharacterCategorical))
                             {
                                 logger.InfoFormat("             Adding a VariableReference to VariableStatistics");
                                 xVarStats.Add(new XElement(aReusable + "VariableReference",
@@ -1859,7 +1859,7 @@ namespace ExtendedAttributesCSharp
                                     ));
                             }
                             var xUnfilteredCats = new XElement(aPhysInstance + "UnfilteredCategoryStatistics");
-                            if ((tIsNumeric) || (tIsString))
+                            if ((tIsNumericCategorical) || (tIsCharacterCategorical))
                             {
                                 logger.InfoFormat("             Adding a UnfilteredCategoryStatistics to VariableStatistics");
                                 // The UnfilteredCategoryStatistics element goes in before the
@@ -1867,7 +1867,7 @@ namespace ExtendedAttributesCSharp
                                 // The VariableCategory entries are filled into it afterwards.
                                 xVarStats.Add(xUnfilteredCats);
                             }
-                            if ((tCanBeContinuous) || (tIsNumeric) || (tIsString))
+                            if ((tCanBeContinuous) || (tIsNumericCategorical) || (tIsCharacterCategorical))
                             {
                                 // there are variable attributes that are statistics
                                 // update and add them after the UFCS goes in
@@ -1894,7 +1894,7 @@ namespace ExtendedAttributesCSharp
                                                 new XElement(aPhysInstance + "Statistic", kvp.Value)
                                             ));
                                     }
-                                    if ((tIsNumeric) || (tIsString))
+                                    if ((tIsNumericCategorical) || (tIsCharacterCategorical))
                                     {
                                         logger.InfoFormat("             Adding VariableCategory Key={0}  Value={1}", kvp.Key, kvp.Value);
                                         xUnfilteredCats.Add(new XElement(aPhysInstance + "VariableCategory",
@@ -1943,13 +1943,13 @@ namespace ExtendedAttributesCSharp
             // The VariableScheme is wrapped only after the column loop, so it carries a
             // VariableReference for every column that was read. If the column query fails, the
             // scheme holds just its label and description.
-            xVarScheme.Add(xVariableScheme);
+            xVarSchemeFragment.Add(xVariableScheme);
 
             #endregion
 
             #region Add all the defined fragments
             // these are fragments that could not be divided
-            xDDIRoot.Add(PhysicalInstance);
+            xDDIRoot.Add(PhysicalInstanceFragment);
 
 
             // Archive and StudyUnit fragments are written only when some attribute called for
@@ -1962,7 +1962,7 @@ namespace ExtendedAttributesCSharp
             xDDIRoot.Add(xCodeFmtFragment);
             xDDIRoot.Add(xManFmtFragment);
             xDDIRoot.Add(xSASMissingCategoriesSchemeFragment);
-            xDDIRoot.Add(xVarScheme);
+            xDDIRoot.Add(xVarSchemeFragment);
             #endregion
 
 
